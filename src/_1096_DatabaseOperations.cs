@@ -346,7 +346,7 @@ namespace FireFormData.Forms2026
             {
                 // Flag columns are read as bool?, so NULL stays null. Field throws if the column's
                 // actual type is not bit.
-                dataObject._1099Misc_NEC = row.Field<bool?>("_1099Misc_NEC");
+                dataObject.Flag1099MiscNec = row.Field<bool?>("_1099Misc_NEC");
             }
 
             if (columnCheckMap.Contains("FILERS_address_1"))
@@ -417,172 +417,172 @@ namespace FireFormData.Forms2026
 
             if (columnCheckMap.Contains("w_2g_32"))
             {
-                dataObject.w_2g_32 = row.Field<bool?>("w_2g_32");
+                dataObject.FlagW2g = row.Field<bool?>("w_2g_32");
             }
 
             if (columnCheckMap.Contains("_1097_btc_50"))
             {
-                dataObject._1097_btc_50 = row.Field<bool?>("_1097_btc_50");
+                dataObject.Flag1097Btc = row.Field<bool?>("_1097_btc_50");
             }
 
             if (columnCheckMap.Contains("_1098_c_78"))
             {
-                dataObject._1098_c_78 = row.Field<bool?>("_1098_c_78");
+                dataObject.Flag1098C = row.Field<bool?>("_1098_c_78");
             }
 
             if (columnCheckMap.Contains("_1098_81"))
             {
-                dataObject._1098_81 = row.Field<bool?>("_1098_81");
+                dataObject.Flag1098Box81 = row.Field<bool?>("_1098_81");
             }
 
             if (columnCheckMap.Contains("_1098_e_84"))
             {
-                dataObject._1098_e_84 = row.Field<bool?>("_1098_e_84");
+                dataObject.Flag1098E = row.Field<bool?>("_1098_e_84");
             }
 
             if (columnCheckMap.Contains("_1098_f_03"))
             {
-                dataObject._1098_f_03 = row.Field<bool?>("_1098_f_03");
+                dataObject.Flag1098F = row.Field<bool?>("_1098_f_03");
             }
 
             if (columnCheckMap.Contains("_1098_q_74"))
             {
-                dataObject._1098_q_74 = row.Field<bool?>("_1098_q_74");
+                dataObject.Flag1098Q = row.Field<bool?>("_1098_q_74");
             }
 
             if (columnCheckMap.Contains("_1098_t_83"))
             {
-                dataObject._1098_t_83 = row.Field<bool?>("_1098_t_83");
+                dataObject.Flag1098T = row.Field<bool?>("_1098_t_83");
             }
 
             if (columnCheckMap.Contains("_1099_a_80"))
             {
-                dataObject._1099_a_80 = row.Field<bool?>("_1099_a_80");
+                dataObject.Flag1099A = row.Field<bool?>("_1099_a_80");
             }
 
             if (columnCheckMap.Contains("_1099_b_79"))
             {
-                dataObject._1099_b_79 = row.Field<bool?>("_1099_b_79");
+                dataObject.Flag1099B = row.Field<bool?>("_1099_b_79");
             }
 
             if (columnCheckMap.Contains("_1099_c_85"))
             {
-                dataObject._1099_c_85 = row.Field<bool?>("_1099_c_85");
+                dataObject.Flag1099C = row.Field<bool?>("_1099_c_85");
             }
 
             if (columnCheckMap.Contains("_1099_cap_73"))
             {
-                dataObject._1099_cap_73 = row.Field<bool?>("_1099_cap_73");
+                dataObject.Flag1099Capital = row.Field<bool?>("_1099_cap_73");
             }
 
             if (columnCheckMap.Contains("_1099_div_91"))
             {
-                dataObject._1099_div_91 = row.Field<bool?>("_1099_div_91");
+                dataObject.Flag1099Dividends = row.Field<bool?>("_1099_div_91");
             }
 
             if (columnCheckMap.Contains("_1099_g_86"))
             {
-                dataObject._1099_g_86 = row.Field<bool?>("_1099_g_86");
+                dataObject.Flag1099G = row.Field<bool?>("_1099_g_86");
             }
 
             if (columnCheckMap.Contains("_1099_int_92"))
             {
-                dataObject._1099_int_92 = row.Field<bool?>("_1099_int_92");
+                dataObject.Flag1099Interest = row.Field<bool?>("_1099_int_92");
             }
 
             if (columnCheckMap.Contains("_1099_k_10"))
             {
-                dataObject._1099_k_10 = row.Field<bool?>("_1099_k_10");
+                dataObject.Flag1099K = row.Field<bool?>("_1099_k_10");
             }
 
             if (columnCheckMap.Contains("_1099_ls_16"))
             {
-                dataObject._1099_ls_16 = row.Field<bool?>("_1099_ls_16");
+                dataObject.Flag1099LifeSettlement = row.Field<bool?>("_1099_ls_16");
             }
 
             if (columnCheckMap.Contains("_1099_ltc_93"))
             {
-                dataObject._1099_ltc_93 = row.Field<bool?>("_1099_ltc_93");
+                dataObject.Flag1099LongTermCare = row.Field<bool?>("_1099_ltc_93");
             }
 
             if (columnCheckMap.Contains("_1099_misc_95"))
             {
-                dataObject._1099_misc_95 = row.Field<bool?>("_1099_misc_95");
+                dataObject.Flag1099Misc = row.Field<bool?>("_1099_misc_95");
             }
 
             if (columnCheckMap.Contains("_1099_nec_71"))
             {
-                dataObject._1099_nec_71 = row.Field<bool?>("_1099_nec_71");
+                dataObject.Flag1099Nec = row.Field<bool?>("_1099_nec_71");
             }
 
             if (columnCheckMap.Contains("_1099_oid_96"))
             {
-                dataObject._1099_oid_96 = row.Field<bool?>("_1099_oid_96");
+                dataObject.Flag1099Oid = row.Field<bool?>("_1099_oid_96");
             }
 
             if (columnCheckMap.Contains("_1099_patr_97"))
             {
-                dataObject._1099_patr_97 = row.Field<bool?>("_1099_patr_97");
+                dataObject.Flag1099Patronage = row.Field<bool?>("_1099_patr_97");
             }
 
             if (columnCheckMap.Contains("_1099_q_31"))
             {
-                dataObject._1099_q_31 = row.Field<bool?>("_1099_q_31");
+                dataObject.Flag1099Q = row.Field<bool?>("_1099_q_31");
             }
 
             if (columnCheckMap.Contains("_1099_qa_1a"))
             {
-                dataObject._1099_qa_1a = row.Field<bool?>("_1099_qa_1a");
+                dataObject.Flag1099Qa = row.Field<bool?>("_1099_qa_1a");
             }
 
             if (columnCheckMap.Contains("_1099_r_98"))
             {
-                dataObject._1099_r_98 = row.Field<bool?>("_1099_r_98");
+                dataObject.Flag1099R = row.Field<bool?>("_1099_r_98");
             }
 
             if (columnCheckMap.Contains("_1099_s_75"))
             {
-                dataObject._1099_s_75 = row.Field<bool?>("_1099_s_75");
+                dataObject.Flag1099S = row.Field<bool?>("_1099_s_75");
             }
 
             if (columnCheckMap.Contains("_1099_sa_94"))
             {
-                dataObject._1099_sa_94 = row.Field<bool?>("_1099_sa_94");
+                dataObject.Flag1099Sa = row.Field<bool?>("_1099_sa_94");
             }
 
             if (columnCheckMap.Contains("_1099_sb_43"))
             {
-                dataObject._1099_sb_43 = row.Field<bool?>("_1099_sb_43");
+                dataObject.Flag1099Sb = row.Field<bool?>("_1099_sb_43");
             }
 
             if (columnCheckMap.Contains("_3921_25"))
             {
-                dataObject._3921_25 = row.Field<bool?>("_3921_25");
+                dataObject.Flag3921 = row.Field<bool?>("_3921_25");
             }
 
             if (columnCheckMap.Contains("_3922_26"))
             {
-                dataObject._3922_26 = row.Field<bool?>("_3922_26");
+                dataObject.Flag3922 = row.Field<bool?>("_3922_26");
             }
 
             if (columnCheckMap.Contains("_5498_28"))
             {
-                dataObject._5498_28 = row.Field<bool?>("_5498_28");
+                dataObject.Flag5498 = row.Field<bool?>("_5498_28");
             }
 
             if (columnCheckMap.Contains("_5498_esa_72"))
             {
-                dataObject._5498_esa_72 = row.Field<bool?>("_5498_esa_72");
+                dataObject.Flag5498Esa = row.Field<bool?>("_5498_esa_72");
             }
 
             if (columnCheckMap.Contains("_5498_qa_2a"))
             {
-                dataObject._5498_qa_2a = row.Field<bool?>("_5498_qa_2a");
+                dataObject.Flag5498Qa = row.Field<bool?>("_5498_qa_2a");
             }
 
             if (columnCheckMap.Contains("_5498_sa_27"))
             {
-                dataObject._5498_sa_27 = row.Field<bool?>("_5498_sa_27");
+                dataObject.Flag5498Sa = row.Field<bool?>("_5498_sa_27");
             }
 
         }
@@ -763,9 +763,9 @@ namespace FireFormData.Forms2026
                 {
                     // A null flag is written as DBNull.Value so the parameter column holds SQL
                     // NULL.
-                    if (dataItem.w_2g_32.HasValue == true)
+                    if (dataItem.FlagW2g.HasValue == true)
                     {
-                        row["w_2g_32"] = dataItem.w_2g_32;
+                        row["w_2g_32"] = dataItem.FlagW2g;
                     }
                     else
                     {
@@ -777,9 +777,9 @@ namespace FireFormData.Forms2026
                 // set _1097_btc_50 value
                 if (columnCheckMap.Contains("_1097_btc_50"))
                 {
-                    if (dataItem._1097_btc_50.HasValue == true)
+                    if (dataItem.Flag1097Btc.HasValue == true)
                     {
-                        row["_1097_btc_50"] = dataItem._1097_btc_50;
+                        row["_1097_btc_50"] = dataItem.Flag1097Btc;
                     }
                     else
                     {
@@ -791,9 +791,9 @@ namespace FireFormData.Forms2026
                 // set _1098_c_78 value
                 if (columnCheckMap.Contains("_1098_c_78"))
                 {
-                    if (dataItem._1098_c_78.HasValue == true)
+                    if (dataItem.Flag1098C.HasValue == true)
                     {
-                        row["_1098_c_78"] = dataItem._1098_c_78;
+                        row["_1098_c_78"] = dataItem.Flag1098C;
                     }
                     else
                     {
@@ -805,9 +805,9 @@ namespace FireFormData.Forms2026
                 // set _1098_81 value
                 if (columnCheckMap.Contains("_1098_81"))
                 {
-                    if (dataItem._1098_81.HasValue == true)
+                    if (dataItem.Flag1098Box81.HasValue == true)
                     {
-                        row["_1098_81"] = dataItem._1098_81;
+                        row["_1098_81"] = dataItem.Flag1098Box81;
                     }
                     else
                     {
@@ -819,9 +819,9 @@ namespace FireFormData.Forms2026
                 // set _1098_e_84 value
                 if (columnCheckMap.Contains("_1098_e_84"))
                 {
-                    if (dataItem._1098_e_84.HasValue == true)
+                    if (dataItem.Flag1098E.HasValue == true)
                     {
-                        row["_1098_e_84"] = dataItem._1098_e_84;
+                        row["_1098_e_84"] = dataItem.Flag1098E;
                     }
                     else
                     {
@@ -833,9 +833,9 @@ namespace FireFormData.Forms2026
                 // set _1098_f_03 value
                 if (columnCheckMap.Contains("_1098_f_03"))
                 {
-                    if (dataItem._1098_f_03.HasValue == true)
+                    if (dataItem.Flag1098F.HasValue == true)
                     {
-                        row["_1098_f_03"] = dataItem._1098_f_03;
+                        row["_1098_f_03"] = dataItem.Flag1098F;
                     }
                     else
                     {
@@ -847,9 +847,9 @@ namespace FireFormData.Forms2026
                 // set _1098_q_74 value
                 if (columnCheckMap.Contains("_1098_q_74"))
                 {
-                    if (dataItem._1098_q_74.HasValue == true)
+                    if (dataItem.Flag1098Q.HasValue == true)
                     {
-                        row["_1098_q_74"] = dataItem._1098_q_74;
+                        row["_1098_q_74"] = dataItem.Flag1098Q;
                     }
                     else
                     {
@@ -861,9 +861,9 @@ namespace FireFormData.Forms2026
                 // set _1098_t_83 value
                 if (columnCheckMap.Contains("_1098_t_83"))
                 {
-                    if (dataItem._1098_t_83.HasValue == true)
+                    if (dataItem.Flag1098T.HasValue == true)
                     {
-                        row["_1098_t_83"] = dataItem._1098_t_83;
+                        row["_1098_t_83"] = dataItem.Flag1098T;
                     }
                     else
                     {
@@ -875,9 +875,9 @@ namespace FireFormData.Forms2026
                 // set _1099_a_80 value
                 if (columnCheckMap.Contains("_1099_a_80"))
                 {
-                    if (dataItem._1099_a_80.HasValue == true)
+                    if (dataItem.Flag1099A.HasValue == true)
                     {
-                        row["_1099_a_80"] = dataItem._1099_a_80;
+                        row["_1099_a_80"] = dataItem.Flag1099A;
                     }
                     else
                     {
@@ -889,9 +889,9 @@ namespace FireFormData.Forms2026
                 // set _1099_b_79 value
                 if (columnCheckMap.Contains("_1099_b_79"))
                 {
-                    if (dataItem._1099_b_79.HasValue == true)
+                    if (dataItem.Flag1099B.HasValue == true)
                     {
-                        row["_1099_b_79"] = dataItem._1099_b_79;
+                        row["_1099_b_79"] = dataItem.Flag1099B;
                     }
                     else
                     {
@@ -903,9 +903,9 @@ namespace FireFormData.Forms2026
                 // set _1099_c_85 value
                 if (columnCheckMap.Contains("_1099_c_85"))
                 {
-                    if (dataItem._1099_c_85.HasValue == true)
+                    if (dataItem.Flag1099C.HasValue == true)
                     {
-                        row["_1099_c_85"] = dataItem._1099_c_85;
+                        row["_1099_c_85"] = dataItem.Flag1099C;
                     }
                     else
                     {
@@ -917,9 +917,9 @@ namespace FireFormData.Forms2026
                 // set _1099_cap_73 value
                 if (columnCheckMap.Contains("_1099_cap_73"))
                 {
-                    if (dataItem._1099_cap_73.HasValue == true)
+                    if (dataItem.Flag1099Capital.HasValue == true)
                     {
-                        row["_1099_cap_73"] = dataItem._1099_cap_73;
+                        row["_1099_cap_73"] = dataItem.Flag1099Capital;
                     }
                     else
                     {
@@ -931,9 +931,9 @@ namespace FireFormData.Forms2026
                 // set _1099_div_91 value
                 if (columnCheckMap.Contains("_1099_div_91"))
                 {
-                    if (dataItem._1099_div_91.HasValue == true)
+                    if (dataItem.Flag1099Dividends.HasValue == true)
                     {
-                        row["_1099_div_91"] = dataItem._1099_div_91;
+                        row["_1099_div_91"] = dataItem.Flag1099Dividends;
                     }
                     else
                     {
@@ -945,9 +945,9 @@ namespace FireFormData.Forms2026
                 // set _1099_g_86 value
                 if (columnCheckMap.Contains("_1099_g_86"))
                 {
-                    if (dataItem._1099_g_86.HasValue == true)
+                    if (dataItem.Flag1099G.HasValue == true)
                     {
-                        row["_1099_g_86"] = dataItem._1099_g_86;
+                        row["_1099_g_86"] = dataItem.Flag1099G;
                     }
                     else
                     {
@@ -959,9 +959,9 @@ namespace FireFormData.Forms2026
                 // set _1099_int_92 value
                 if (columnCheckMap.Contains("_1099_int_92"))
                 {
-                    if (dataItem._1099_int_92.HasValue == true)
+                    if (dataItem.Flag1099Interest.HasValue == true)
                     {
-                        row["_1099_int_92"] = dataItem._1099_int_92;
+                        row["_1099_int_92"] = dataItem.Flag1099Interest;
                     }
                     else
                     {
@@ -973,9 +973,9 @@ namespace FireFormData.Forms2026
                 // set _1099_k_10 value
                 if (columnCheckMap.Contains("_1099_k_10"))
                 {
-                    if (dataItem._1099_k_10.HasValue == true)
+                    if (dataItem.Flag1099K.HasValue == true)
                     {
-                        row["_1099_k_10"] = dataItem._1099_k_10;
+                        row["_1099_k_10"] = dataItem.Flag1099K;
                     }
                     else
                     {
@@ -987,9 +987,9 @@ namespace FireFormData.Forms2026
                 // set _1099_ls_16 value
                 if (columnCheckMap.Contains("_1099_ls_16"))
                 {
-                    if (dataItem._1099_ls_16.HasValue == true)
+                    if (dataItem.Flag1099LifeSettlement.HasValue == true)
                     {
-                        row["_1099_ls_16"] = dataItem._1099_ls_16;
+                        row["_1099_ls_16"] = dataItem.Flag1099LifeSettlement;
                     }
                     else
                     {
@@ -1001,9 +1001,9 @@ namespace FireFormData.Forms2026
                 // set _1099_ltc_93 value
                 if (columnCheckMap.Contains("_1099_ltc_93"))
                 {
-                    if (dataItem._1099_ltc_93.HasValue == true)
+                    if (dataItem.Flag1099LongTermCare.HasValue == true)
                     {
-                        row["_1099_ltc_93"] = dataItem._1099_ltc_93;
+                        row["_1099_ltc_93"] = dataItem.Flag1099LongTermCare;
                     }
                     else
                     {
@@ -1015,9 +1015,9 @@ namespace FireFormData.Forms2026
                 // set _1099_misc_95 value
                 if (columnCheckMap.Contains("_1099_misc_95"))
                 {
-                    if (dataItem._1099_misc_95.HasValue == true)
+                    if (dataItem.Flag1099Misc.HasValue == true)
                     {
-                        row["_1099_misc_95"] = dataItem._1099_misc_95;
+                        row["_1099_misc_95"] = dataItem.Flag1099Misc;
                     }
                     else
                     {
@@ -1029,9 +1029,9 @@ namespace FireFormData.Forms2026
                 // set _1099_nec_71 value
                 if (columnCheckMap.Contains("_1099_nec_71"))
                 {
-                    if (dataItem._1099_nec_71.HasValue == true)
+                    if (dataItem.Flag1099Nec.HasValue == true)
                     {
-                        row["_1099_nec_71"] = dataItem._1099_nec_71;
+                        row["_1099_nec_71"] = dataItem.Flag1099Nec;
                     }
                     else
                     {
@@ -1043,9 +1043,9 @@ namespace FireFormData.Forms2026
                 // set _1099_oid_96 value
                 if (columnCheckMap.Contains("_1099_oid_96"))
                 {
-                    if (dataItem._1099_oid_96.HasValue == true)
+                    if (dataItem.Flag1099Oid.HasValue == true)
                     {
-                        row["_1099_oid_96"] = dataItem._1099_oid_96;
+                        row["_1099_oid_96"] = dataItem.Flag1099Oid;
                     }
                     else
                     {
@@ -1057,9 +1057,9 @@ namespace FireFormData.Forms2026
                 // set _1099_patr_97 value
                 if (columnCheckMap.Contains("_1099_patr_97"))
                 {
-                    if (dataItem._1099_patr_97.HasValue == true)
+                    if (dataItem.Flag1099Patronage.HasValue == true)
                     {
-                        row["_1099_patr_97"] = dataItem._1099_patr_97;
+                        row["_1099_patr_97"] = dataItem.Flag1099Patronage;
                     }
                     else
                     {
@@ -1071,9 +1071,9 @@ namespace FireFormData.Forms2026
                 // set _1099_q_31 value
                 if (columnCheckMap.Contains("_1099_q_31"))
                 {
-                    if (dataItem._1099_q_31.HasValue == true)
+                    if (dataItem.Flag1099Q.HasValue == true)
                     {
-                        row["_1099_q_31"] = dataItem._1099_q_31;
+                        row["_1099_q_31"] = dataItem.Flag1099Q;
                     }
                     else
                     {
@@ -1085,9 +1085,9 @@ namespace FireFormData.Forms2026
                 // set _1099_qa_1a value
                 if (columnCheckMap.Contains("_1099_qa_1a"))
                 {
-                    if (dataItem._1099_qa_1a.HasValue == true)
+                    if (dataItem.Flag1099Qa.HasValue == true)
                     {
-                        row["_1099_qa_1a"] = dataItem._1099_qa_1a;
+                        row["_1099_qa_1a"] = dataItem.Flag1099Qa;
                     }
                     else
                     {
@@ -1099,9 +1099,9 @@ namespace FireFormData.Forms2026
                 // set _1099_r_98 value
                 if (columnCheckMap.Contains("_1099_r_98"))
                 {
-                    if (dataItem._1099_r_98.HasValue == true)
+                    if (dataItem.Flag1099R.HasValue == true)
                     {
-                        row["_1099_r_98"] = dataItem._1099_r_98;
+                        row["_1099_r_98"] = dataItem.Flag1099R;
                     }
                     else
                     {
@@ -1113,9 +1113,9 @@ namespace FireFormData.Forms2026
                 // set _1099_s_75 value
                 if (columnCheckMap.Contains("_1099_s_75"))
                 {
-                    if (dataItem._1099_s_75.HasValue == true)
+                    if (dataItem.Flag1099S.HasValue == true)
                     {
-                        row["_1099_s_75"] = dataItem._1099_s_75;
+                        row["_1099_s_75"] = dataItem.Flag1099S;
                     }
                     else
                     {
@@ -1127,9 +1127,9 @@ namespace FireFormData.Forms2026
                 // set _1099_sa_94 value
                 if (columnCheckMap.Contains("_1099_sa_94"))
                 {
-                    if (dataItem._1099_sa_94.HasValue == true)
+                    if (dataItem.Flag1099Sa.HasValue == true)
                     {
-                        row["_1099_sa_94"] = dataItem._1099_sa_94;
+                        row["_1099_sa_94"] = dataItem.Flag1099Sa;
                     }
                     else
                     {
@@ -1141,9 +1141,9 @@ namespace FireFormData.Forms2026
                 // set _1099_sb_43 value
                 if (columnCheckMap.Contains("_1099_sb_43"))
                 {
-                    if (dataItem._1099_sb_43.HasValue == true)
+                    if (dataItem.Flag1099Sb.HasValue == true)
                     {
-                        row["_1099_sb_43"] = dataItem._1099_sb_43;
+                        row["_1099_sb_43"] = dataItem.Flag1099Sb;
                     }
                     else
                     {
@@ -1155,9 +1155,9 @@ namespace FireFormData.Forms2026
                 // set _3921_25 value
                 if (columnCheckMap.Contains("_3921_25"))
                 {
-                    if (dataItem._3921_25.HasValue == true)
+                    if (dataItem.Flag3921.HasValue == true)
                     {
-                        row["_3921_25"] = dataItem._3921_25;
+                        row["_3921_25"] = dataItem.Flag3921;
                     }
                     else
                     {
@@ -1169,9 +1169,9 @@ namespace FireFormData.Forms2026
                 // set _3922_26 value
                 if (columnCheckMap.Contains("_3922_26"))
                 {
-                    if (dataItem._3922_26.HasValue == true)
+                    if (dataItem.Flag3922.HasValue == true)
                     {
-                        row["_3922_26"] = dataItem._3922_26;
+                        row["_3922_26"] = dataItem.Flag3922;
                     }
                     else
                     {
@@ -1183,9 +1183,9 @@ namespace FireFormData.Forms2026
                 // set _5498_28 value
                 if (columnCheckMap.Contains("_5498_28"))
                 {
-                    if (dataItem._5498_28.HasValue == true)
+                    if (dataItem.Flag5498.HasValue == true)
                     {
-                        row["_5498_28"] = dataItem._5498_28;
+                        row["_5498_28"] = dataItem.Flag5498;
                     }
                     else
                     {
@@ -1197,9 +1197,9 @@ namespace FireFormData.Forms2026
                 // set _5498_esa_72 value
                 if (columnCheckMap.Contains("_5498_esa_72"))
                 {
-                    if (dataItem._5498_esa_72.HasValue == true)
+                    if (dataItem.Flag5498Esa.HasValue == true)
                     {
-                        row["_5498_esa_72"] = dataItem._5498_esa_72;
+                        row["_5498_esa_72"] = dataItem.Flag5498Esa;
                     }
                     else
                     {
@@ -1211,9 +1211,9 @@ namespace FireFormData.Forms2026
                 // set _5498_qa_2a value
                 if (columnCheckMap.Contains("_5498_qa_2a"))
                 {
-                    if (dataItem._5498_qa_2a.HasValue == true)
+                    if (dataItem.Flag5498Qa.HasValue == true)
                     {
-                        row["_5498_qa_2a"] = dataItem._5498_qa_2a;
+                        row["_5498_qa_2a"] = dataItem.Flag5498Qa;
                     }
                     else
                     {
@@ -1225,9 +1225,9 @@ namespace FireFormData.Forms2026
                 // set _5498_sa_27 value
                 if (columnCheckMap.Contains("_5498_sa_27"))
                 {
-                    if (dataItem._5498_sa_27.HasValue == true)
+                    if (dataItem.Flag5498Sa.HasValue == true)
                     {
-                        row["_5498_sa_27"] = dataItem._5498_sa_27;
+                        row["_5498_sa_27"] = dataItem.Flag5498Sa;
                     }
                     else
                     {
@@ -1274,9 +1274,9 @@ namespace FireFormData.Forms2026
                 // set _1099Misc_NEC value
                 if (columnCheckMap.Contains("_1099Misc_NEC"))
                 {
-                    if (dataItem._1099Misc_NEC.HasValue == true)
+                    if (dataItem.Flag1099MiscNec.HasValue == true)
                     {
-                        row["_1099Misc_NEC"] = dataItem._1099Misc_NEC;
+                        row["_1099Misc_NEC"] = dataItem.Flag1099MiscNec;
                     }
                     else
                     {
