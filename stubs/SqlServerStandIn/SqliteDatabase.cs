@@ -193,7 +193,7 @@ namespace Stubs.SqlServer
             }
             return baseType switch
             {
-                "bigint" or "int" => long.Parse(value, CultureInfo.InvariantCulture),
+                "bigint" => long.Parse(value, CultureInfo.InvariantCulture),
                 "bit" => bool.TryParse(value, out var flag) ? (flag ? 1 : 0) : (long.Parse(value, CultureInfo.InvariantCulture) != 0 ? 1 : 0),
                 _ => value,
             };
@@ -279,7 +279,6 @@ namespace Stubs.SqlServer
 
         public void Dispose()
         {
-            SqliteConnection.ClearAllPools();
             try
             {
                 Directory.Delete(_folder, true);

@@ -159,7 +159,7 @@ namespace Stubs.SqlServer
             {
                 SqliteDatabase.NonQuery(_connection!, request switch { 5 => "BEGIN", 7 => "COMMIT", 8 => "ROLLBACK", _ => throw new NotSupportedException($"The stand-in does not take transaction requests of type {request}.") });
             }
-            catch (Exception e) when (e is SqliteException or NotSupportedException)
+            catch (Exception e)
             {
                 WriteError(reply, e.Message, 0xFD);
                 return;
@@ -196,7 +196,7 @@ namespace Stubs.SqlServer
                     values.Skip(2).Where(v => v.Value is not TableParameter).ToDictionary(v => v.Name, v => v.Value ?? DBNull.Value),
                     values.Select(v => v.Value).OfType<TableParameter>().ToList());
             }
-            catch (Exception e) when (e is SqliteException or InvalidOperationException or FormatException or OverflowException or NotSupportedException or InvalidDataException)
+            catch (Exception e)
             {
                 WriteError(reply, e.Message, 0xFE);
                 return;
@@ -327,7 +327,7 @@ namespace Stubs.SqlServer
                 int Number(int group, int otherwise) => match.Groups[group].Success ? int.Parse(match.Groups[group].Value, CultureInfo.InvariantCulture) : otherwise;
                 return match.Groups[1].Value switch
                 {
-                    "bigint" or "int" or "integer" => new ColumnType(IntNType, 8, 0, 0),
+                    "bigint" or "integer" => new ColumnType(IntNType, 8, 0, 0),
                     "bit" => new ColumnType(BitNType, 1, 0, 0),
                     "decimal" or "numeric" => new ColumnType(DecimalNType, Number(2, 18) <= 9 ? 5 : Number(2, 18) <= 19 ? 9 : Number(2, 18) <= 28 ? 13 : 17, (byte)Number(2, 18), (byte)Number(3, 0)),
                     _ => new ColumnType(NVarCharType, Number(2, 4000) > 4000 ? 0xFFFF : Number(2, 4000) * 2, 0, 0),
