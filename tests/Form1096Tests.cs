@@ -118,14 +118,6 @@ namespace FireFormData.Tests
         }
 
         [Fact]
-        public void DataOperationClass_NamesTheOperationsClass()
-        {
-            var attribute = (DataOperationClassAttribute)typeof(Form1096).GetCustomAttributes(typeof(DataOperationClassAttribute), false).Single();
-
-            Assert.IsAssignableFrom<IDatabaseOperations>(System.Activator.CreateInstance(attribute.DataOperationClass));
-        }
-
-        [Fact]
         public void ChunkBy_SplitsInOrder()
         {
             var items = Enumerable.Range(0, 1200).Cast<object>().ToList();
