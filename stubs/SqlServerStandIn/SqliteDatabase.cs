@@ -35,9 +35,7 @@ namespace Stubs.SqlServer
         /// <summary>Opens a connection with the catalog and every declared schema attached.</summary>
         public SqliteConnection Open()
         {
-            var connection = new SqliteConnection($"Data Source={Path.Combine(_folder, "main.db")};Pooling=False");
-            connection.Open();
-            Attach(connection, "sys");
+            var connection = OpenWithCatalog();
             var schemas = new List<string>();
             using (var command = new SqliteCommand("SELECT name FROM sys.schemas", connection))
             using (var reader = command.ExecuteReader())
@@ -51,6 +49,14 @@ namespace Stubs.SqlServer
             return connection;
         }
 
+        private SqliteConnection OpenWithCatalog()
+        {
+            var connection = new SqliteConnection($"Data Source={Path.Combine(_folder, "main.db")};Pooling=False");
+            connection.Open();
+            Attach(connection, "sys");
+            return connection;
+        }
+
         private void Attach(SqliteConnection connection, string schema)
         {
             using var command = new SqliteCommand($"ATTACH DATABASE @file AS {Quote(schema)}", connection);
@@ -61,10 +67,8 @@ namespace Stubs.SqlServer
         /// <summary>Runs a T-SQL script: comment lines dropped, batches split on GO lines.</summary>
         public void RunScript(string script)
         {
-            using (var connection = new SqliteConnection($"Data Source={Path.Combine(_folder, "main.db")};Pooling=False"))
+            using (var connection = OpenWithCatalog())
             {
-                connection.Open();
-                Attach(connection, "sys");
                 NonQuery(connection, "CREATE TABLE sys.schemas (schema_id INTEGER PRIMARY KEY, name nvarchar(128))");
                 NonQuery(connection, "CREATE TABLE sys.table_types (type_table_object_id INTEGER PRIMARY KEY, name nvarchar(128), schema_id bigint)");
                 NonQuery(connection, "CREATE TABLE sys.columns (object_id bigint, column_id bigint, name nvarchar(128), type_declaration nvarchar(128))");
