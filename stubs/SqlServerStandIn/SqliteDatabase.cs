@@ -189,16 +189,12 @@ namespace Stubs.SqlServer
             {
                 return DBNull.Value;
             }
-            var decimalType = Regex.Match(type, @"^(?:decimal|numeric)\s*\(\s*\d+\s*,\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
-            var baseType = type.Split('(')[0].Trim().ToLowerInvariant();
-            if (decimalType.Success)
+            var column = TdsSession.ColumnType.Of(type);
+            return column.Type switch
             {
-                return Math.Round(decimal.Parse(value, NumberStyles.Number, CultureInfo.InvariantCulture), int.Parse(decimalType.Groups[1].Value));
-            }
-            return baseType switch
-            {
-                "bigint" => long.Parse(value, CultureInfo.InvariantCulture),
-                "bit" => bool.TryParse(value, out var flag) ? (flag ? 1 : 0) : (long.Parse(value, CultureInfo.InvariantCulture) != 0 ? 1 : 0),
+                TdsSession.DecimalNType => Math.Round(decimal.Parse(value, NumberStyles.Number, CultureInfo.InvariantCulture), column.Scale),
+                TdsSession.IntNType => long.Parse(value, CultureInfo.InvariantCulture),
+                TdsSession.BitNType => bool.TryParse(value, out var flag) ? (flag ? 1 : 0) : (long.Parse(value, CultureInfo.InvariantCulture) != 0 ? 1 : 0),
                 _ => value,
             };
         }

@@ -17,7 +17,8 @@ namespace Stubs.SqlServer
     internal sealed class TdsSession
     {
         private const byte PreLogin = 0x12, Login = 0x10, Rpc = 0x03, TransactionManager = 0x0E, Reply = 0x04;
-        private const byte NVarCharType = 0xE7, TableType = 0xF3, IntNType = 0x26, BitNType = 0x68, DecimalNType = 0x6A;
+        private const byte TableType = 0xF3;
+        internal const byte NVarCharType = 0xE7, IntNType = 0x26, BitNType = 0x68, DecimalNType = 0x6A;
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         private readonly TcpClient _client;
@@ -319,7 +320,7 @@ namespace Stubs.SqlServer
         private static byte[] BigEndian(ushort value) => new[] { (byte)(value >> 8), (byte)value };
 
         /// <summary>The TDS type of a declared column type: bigint, bit, decimal(p,s) or nvarchar(n).</summary>
-        private sealed record ColumnType(byte Type, int Length, byte Precision, byte Scale)
+        internal sealed record ColumnType(byte Type, int Length, byte Precision, byte Scale)
         {
             public static ColumnType Of(string declared)
             {
