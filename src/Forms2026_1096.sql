@@ -1,6 +1,8 @@
 -- Form 1096, tax year 2026: the stored table and the table type that
 -- _1096_DatabaseOperations sends its rows in (@rows [Forms2026].[1096_tbl]).
 -- Run once on the database the library connects to.
+-- The two tax identification numbers are nvarchar(max) because the library stores them
+-- through the caller's encrypt function when one is set (SetEncryptionMethods).
 
 CREATE SCHEMA [Forms2026]
 GO
@@ -21,8 +23,8 @@ CREATE TABLE [Forms2026].[1096] (
     [Telephone_number] nvarchar(15) NULL,
     [Email_address] nvarchar(40) NULL,
     [Fax_number] nvarchar(15) NULL,
-    [Employer_Identification_Number] nvarchar(11) NULL,
-    [Social_security_number] nvarchar(11) NULL,
+    [Employer_Identification_Number] nvarchar(max) NULL,
+    [Social_security_number] nvarchar(max) NULL,
     [Total_number_forms] nvarchar(15) NULL,
     [Federal_tax_withheld] decimal(18,2) NULL,
     [Total_amount_Form_1096] decimal(18,2) NULL,
@@ -79,8 +81,8 @@ CREATE TYPE [Forms2026].[1096_tbl] AS TABLE (
     [Telephone_number] nvarchar(15) NULL,
     [Email_address] nvarchar(40) NULL,
     [Fax_number] nvarchar(15) NULL,
-    [Employer_Identification_Number] nvarchar(11) NULL,
-    [Social_security_number] nvarchar(11) NULL,
+    [Employer_Identification_Number] nvarchar(max) NULL,
+    [Social_security_number] nvarchar(max) NULL,
     [Total_number_forms] nvarchar(15) NULL,
     [Federal_tax_withheld] decimal(18,2) NULL,
     [Total_amount_Form_1096] decimal(18,2) NULL,

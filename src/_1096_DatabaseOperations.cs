@@ -391,12 +391,13 @@ namespace FireFormData.Forms2026
 
             if (columnCheckMap.Contains("Employer_Identification_Number"))
             {
-                dataObject.Employer_Identification_Number = row.Field<string>("Employer_Identification_Number");
+                // Read back through the caller's decrypt function when one is set; a null stays null.
+                dataObject.Employer_Identification_Number = _decrypt == null || row.IsNull("Employer_Identification_Number") ? row.Field<string>("Employer_Identification_Number") : _decrypt(row.Field<string>("Employer_Identification_Number"));
             }
 
             if (columnCheckMap.Contains("Social_security_number"))
             {
-                dataObject.Social_security_number = row.Field<string>("Social_security_number");
+                dataObject.Social_security_number = _decrypt == null || row.IsNull("Social_security_number") ? row.Field<string>("Social_security_number") : _decrypt(row.Field<string>("Social_security_number"));
             }
 
             if (columnCheckMap.Contains("Total_number_forms"))
@@ -726,14 +727,15 @@ namespace FireFormData.Forms2026
                 // set Employer_Identification_Number value
                 if (columnCheckMap.Contains("Employer_Identification_Number"))
                 {
-                    row["Employer_Identification_Number"] = dataItem.Employer_Identification_Number;
+                    // Stored through the caller's encrypt function when one is set; a null stays null.
+                    row["Employer_Identification_Number"] = _encrypt == null || dataItem.Employer_Identification_Number == null ? dataItem.Employer_Identification_Number : _encrypt(dataItem.Employer_Identification_Number);
                 }
                 
                 
                 // set Social_security_number value
                 if (columnCheckMap.Contains("Social_security_number"))
                 {
-                    row["Social_security_number"] = dataItem.Social_security_number;
+                    row["Social_security_number"] = _encrypt == null || dataItem.Social_security_number == null ? dataItem.Social_security_number : _encrypt(dataItem.Social_security_number);
                 }
                 
                 

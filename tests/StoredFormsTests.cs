@@ -131,6 +131,34 @@ namespace FireFormData.Tests
         }
 
         [Fact]
+        public void EncryptionMethods_StoreTheTaxNumbersEncryptedAndReadThemBackPlain()
+        {
+            var operations = Operations();
+            operations.SetEncryptionMethods(value => "encrypted:" + value, value => value.Substring("encrypted:".Length));
+            var form = Form(601);
+            form.Employer_Identification_Number = "12-3456789";
+            form.Social_security_number = "123-45-6789";
+            Assert.True(operations.Insert(new List<object> { form }).Success);
+            form.Social_security_number = "987-65-4321";
+            Assert.True(operations.Update(new List<object> { form }).Success);
+
+            using (var command = new SqlCommand("SELECT [Employer_Identification_Number], [Social_security_number] FROM [Forms2026].[1096] WHERE [Id] = @id", _connection))
+            {
+                command.Parameters.AddWithValue("@id", "601");
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("encrypted:12-3456789", reader.GetString(0));
+                    Assert.Equal("encrypted:987-65-4321", reader.GetString(1));
+                }
+            }
+
+            var stored = Load(operations, 601);
+            Assert.Equal("12-3456789", stored.Employer_Identification_Number);
+            Assert.Equal("987-65-4321", stored.Social_security_number);
+        }
+
+        [Fact]
         public void Delete_RemovesTheRow()
         {
             var operations = Operations();
