@@ -168,8 +168,7 @@ namespace FireFormData.Forms2026
         private List<FireFormInterfaces.Forms2026.I_1096> ChangeListType(List<Object> objects)
         {
             var type = typeof(FireFormInterfaces.Forms2026.I_1096);
-            var dataItems = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2026.I_1096)q).ToList();
-            return dataItems;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2026.I_1096)q).ToList();
         }
         
         /// <summary>Extracts the operable items in a mixed list</summary>
@@ -180,8 +179,7 @@ namespace FireFormData.Forms2026
             // Same filter as ChangeListType, but it returns the matching items as object so
             // callers can split a mixed list by form type.
             var type = typeof(FireFormInterfaces.Forms2026.I_1096);
-            var dataItems=objects.Where(q => type.IsAssignableFrom(q.GetType())).ToList();
-            return dataItems;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).ToList();
         }
 
         /// <summary>Checks the connection is not null</summary>
@@ -1588,8 +1586,7 @@ namespace FireFormData.Forms2026
 
             // For example, with only Id and FILERS_name1: INSERT INTO [Forms2026].[1096] ([Id],
             // [FILERS_name1]) SELECT [Id], [FILERS_name1] FROM @rows
-            var result = sql + columnSql + " FROM @rows";
-            return result;
+            return sql + columnSql + " FROM @rows";
         }
 
         /// <summary>Gets the sql for the update statement</summary>
@@ -1827,8 +1824,7 @@ namespace FireFormData.Forms2026
 
             // For example, with only FILERS_name1: UPDATE a SET a.[FILERS_name1] =
             // b.[FILERS_name1] FROM [Forms2026].[1096] a INNER JOIN @rows b ON a.[Id] = b.Id
-            var result = sql + columnSql + onSql;
-            return result;
+            return sql + columnSql + onSql;
         }
 
         /// <summary>Gets the sql for the select statement</summary>
@@ -2065,8 +2061,7 @@ namespace FireFormData.Forms2026
 
             // For example, with only FILERS_name1: SELECT a.[Id], a.[FILERS_name1] FROM
             // [Forms2026].[1096] a INNER JOIN @rows b ON a.[Id] = b.Id
-            var result = sql + columnSql + onSql;
-            return result;
+            return sql + columnSql + onSql;
         }
         /// <summary>Gets the sql for the delete statement</summary>
         private string GetDeleteSql()
@@ -2076,8 +2071,7 @@ namespace FireFormData.Forms2026
             string columnSql = "FROM [Forms2026].[1096] a INNER JOIN @rows b ";
             string onSql = "ON a.[Id] = b.Id";
 
-            var result = sql + columnSql + onSql;
-            return result;
+            return sql + columnSql + onSql;
         }
 
         /// <summary>Gets the sql string values from table type</summary>
