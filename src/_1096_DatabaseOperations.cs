@@ -21,7 +21,7 @@ namespace FireFormData.Forms2026
     [DataOperations()]
     public class _1096_DatabaseOperations : IDatabaseOperations
     {
-        /// <summary>Stores a mapping between the Dataverse ID and an object</summary>
+        /// <summary>Stores a mapping between the form Id and an object</summary>
         private Dictionary<long, FireFormInterfaces.Forms2026.I_1096> _IdDataObjectDict = new Dictionary<long, FireFormInterfaces.Forms2026.I_1096>();
         /// <summary>Stores a mapping between the Dataverse ID wiht braces and an object</summary>
         private Dictionary<Guid, FireFormInterfaces.Forms2026.I_1096> _ObjectIdDataObjectDict = new Dictionary<Guid, FireFormInterfaces.Forms2026.I_1096>();
@@ -32,10 +32,10 @@ namespace FireFormData.Forms2026
         /// </summary>
         private static List<string> _tableColumnNames = new List<string>();
 
-        /// <summary>Connection to a Dataverse environment</summary>
+        /// <summary>Connection to the SQL Server database</summary>
         private SqlConnection? _connection;
         
-        /// <summary>Transaction connection to a Dataverse environment</summary>
+        /// <summary>Transaction on that connection, if the caller opened one</summary>
         private SqlTransaction? _transaction;
         
         /// <summary>Function to encrypt strings going into the database</summary>
